@@ -4,9 +4,9 @@ using System.Net;
 
 namespace App.Helpers
 {
-    public static class OldTlcHelper
+    public static class OldTlsHelper
     {
-        public static void SetOldTlc()
+        public static void SetOldTls()
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
